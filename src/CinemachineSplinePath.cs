@@ -1,0 +1,20 @@
+#region FilePrologue
+
+#endregion
+
+namespace SplineArtist {
+
+    public class CinemachineSplinePath : SplineExtension {
+
+        #region Constructors
+
+        /// <summary>
+        /// No extra behaviour beyond what SplineExtension provides.
+        /// </summary>
+        public CinemachineSplinePath() { }
+
+        #endregion
+
+    }
+
+}
