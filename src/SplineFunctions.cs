@@ -191,7 +191,7 @@ namespace SplineArtist
             spline.Rebuild();
         }
 
-        internal static float GetLengthBetween(Node start, Node end)
+        internal static float GetLengthBetween(this Node start, Node end)
         {
             // A node measured against itself has zero length and is not sampled.
             if (start == end)
@@ -277,10 +277,10 @@ namespace SplineArtist
             forward = node.forwardHandle;
             back = node.backHandle;
             
-            if (node.type == Node.BezierType.Auto)
+            if (node.type == Node.BezierType.Smooth)
             {
                 float factor = 0.33f;
-                // Auto end nodes with only one neighbour point both handles along that neighbour;
+                // Smooth end nodes with only one neighbour point both handles along that neighbour;
                 // the 0.999 factor keeps the opposite handle slightly shorter.
                 if (node.nextNode == null && node.prevNode != null)
                 {
@@ -294,7 +294,7 @@ namespace SplineArtist
                 }
                 if (node.prevNode != null && node.nextNode != null)
                 {
-                    // Interior Auto nodes blend the two neighbour directions halfway, which
+                    // Interior Smooth nodes blend the two neighbour directions halfway, which
                     // smooths the curve through the node.
                     back = Vector3.Slerp(-(node.prevNode.position - node.position) * factor, (node.nextNode.position - node.position) * factor, 0.5f);
                     forward = Vector3.Slerp((node.prevNode.position - node.position) * factor, -(node.nextNode.position - node.position) * factor, 0.5f);
