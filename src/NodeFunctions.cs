@@ -166,12 +166,7 @@ namespace SplineArtist
                 spline.nodes.Add(node2);
             }
 
-            Node prevNode = spline.nodes[0];
-            Node nextNode = spline.nodes.Count > 1 ? spline.nodes[1] : spline.nodes[0];
-
             spline.bounds = new Bounds(spline.transform.position, Vector3.zero);
-
-            float dist = 0;
 
             int prevIdInLine = 0;
             int nextIdInLine = 0;
@@ -206,42 +201,15 @@ namespace SplineArtist
                 node.prevNodeID = node.prevNode != null ? node.prevNode.index : -1;
                 node.nextNodeID = node.nextNode != null ? node.nextNode.index : -1;
 
-                prevNode = node;
-                nextNode = node.nextNode;
-
-                if (spline.loop)
-                {
-                    node.length = prevNode.GetLengthBetween(nextNode);
-                    dist += node.length;
-                    nextNode.dist = dist;
-                    // In a loop, the final segment's end is the first node, whose distance is
-                    // reset to 0 after the whole length has been added.
-                    if (i == spline.lastNodeIdx)
-                    {
-                        nextNode.dist = 0;
-                    }
-                }
-                else if (prevNode != null && nextNode != null)
-                {
-                    node.length = prevNode.GetLengthBetween(nextNode);
-                    dist += node.length;
-                    nextNode.dist = dist;
-                }
-                else
-                {
-                    // An end node with no next node has a segment length of 0.
-                    node.length = 0;
-                }
-
                 // World position and rotation are treated as the source of truth here, and the
                 // local values are derived from them.
                 spline.TransformNode(node);
             }
 
-            spline.length = dist;
-
-            // This second pass runs only after spline.length is known, because t is the node's
-            // distance divided by the total length.
+            // Lengths are measured only now, since a segment's shape needs the links of both its
+            // nodes. This second pass runs only after spline.length is known, because t is the
+            // node's distance divided by the total length.
+            spline.RecalculateLength();
             for (int i = 0; i < spline.nodes.Count; i++)
             {
                 spline.UpdateNode(spline.nodes[i]);
@@ -249,9 +217,29 @@ namespace SplineArtist
             }
         }
 
+        /// <summary>
+        /// Traces the same curve from the other end: the node order is reversed and each node's
+        /// handles swap, and a Transform node turns to face the other way.
+        /// </summary>
         public static void Reverse(this Spline spline)
         {
-            Debug.LogError("Feature not finished, will break either first or last node");
+            spline.nodes.Reverse();
+            foreach (var node in spline.nodes)
+            {
+                var forwardHandle = node.forwardHandle;
+                node.forwardHandle = node.backHandle;
+                node.backHandle = forwardHandle;
+
+                if (node.type == Node.BezierType.Transform)
+                {
+                    node.rotation = Quaternion.LookRotation(-node.forward, node.up);
+                }
+            }
+
+            // An open spline's rebuild never sets the first node's distance, so the old last
+            // node's distance is cleared here.
+            spline.nodes[0].dist = 0;
+            SplineFunctions.Rebuild(spline);
         }
 
         /// <summary>

@@ -110,10 +110,9 @@ namespace SplineArtist {
             if (faceSplineDirection)
                 target.forward = point.forward;
 
-            // Faces away from lookAt, not towards it, and overrides faceSplineDirection when both
-            // are set.
+            // Faces lookAt, and overrides faceSplineDirection when both are set.
             if (lookAt && lookAt != target.transform) {
-                target.forward = (target.position - lookAt.position).normalized;
+                target.forward = (lookAt.position - target.position).normalized;
             }
         }
         #endregion
@@ -175,11 +174,10 @@ namespace SplineArtist {
         #region Methods
         public override void PrepareFrame(Playable playable, FrameData info) {
 
-            // Normalized clip progress in 0..1, remapped into the start..end range; with start
-            // above end the object runs backwards. The curve field is copied in but never applied
-            // to this value.
+            // Normalized clip progress in 0..1, eased by the curve, then remapped into the
+            // start..end range; with start above end the object runs backwards.
             var value = (float) playable.GetTime() / (float) playable.GetDuration();
-            value = Mathf.Lerp(start, end, value);
+            value = Mathf.Lerp(start, end, curve.Evaluate(value));
 
             if (target) {
                 // Writing position and calling UpdateExtension directly drives the follower from
@@ -985,6 +983,16 @@ namespace SplineArtist {
                     points[i] = edgeCollider.transform.InverseTransformPoint(points[i]);
                 }
 
+            } else {
+                // Each node's cached points, in order; the last node of an open spline has none.
+                var cached = new List<Vector2>();
+                foreach (var node in spline.nodes) {
+                    if (node.points == null)
+                        continue;
+                    foreach (var p in node.points)
+                        cached.Add(edgeCollider.transform.InverseTransformPoint(new Vector2(p.position.x, p.position.y)));
+                }
+                points = cached.ToArray();
             }
 
             edgeCollider.points = points;

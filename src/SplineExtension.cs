@@ -102,6 +102,14 @@ namespace SplineArtist
         }
 
         /// <summary>
+        /// Sent by the engine when the component is loaded. Invokes OnAwake()
+        /// </summary>
+        private void Awake()
+        {
+            OnAwake();
+        }
+
+        /// <summary>
         /// Called when the Runtime is starting
         /// </summary>
         public virtual void OnAwake()

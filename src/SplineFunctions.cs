@@ -475,7 +475,7 @@ namespace SplineArtist
         /// 
         /// This will not happen automatically. (You can use spline.individual = true instead)
         /// </summary>
-        public static void TransformPoint(this Spline spline, Spline.Point point)
+        public static void TransformPoint(this Spline spline, ref Spline.Point point)
         {
             //p = transform.position + rotation * localposition
             //p - transform.position = rotation * localposition
@@ -533,12 +533,9 @@ namespace SplineArtist
                 //The time from prev node to next node
                 float relT = spline.GetRelativeTime(m_Prev, m_Next, t);
 
-                if (equalized && spline.equalize)
-                {
-                    relT = GetTimeIndex(m_Prev, relT);
-                }
-
                 // Samples the start node's own cached points, so those caches must be built first.
+                // An equalized spline's cache is already spaced by distance, so relT indexes it
+                // as it is.
                 m_Point = SamplePointCache(m_Prev.points, relT);
             }
             return m_Point;
@@ -704,15 +701,20 @@ namespace SplineArtist
         {
             Spline.Point closestPoint = new Spline.Point();
             
-            // The start value of 999 is in squared units, so candidates farther than about 31.6
-            // units are never found, whatever maxDist is.
-            float closestDist = 999f;
+            // Only maxDist limits the search; the start value lets any point within it be found.
+            float closestDist = float.MaxValue;
             float sqrDist = 0f;
 
             if (cached)
             {
                 foreach (var n in spline.nodes)
                 {
+                    // The last node of an open spline has no cache.
+                    if (n.points == null)
+                    {
+                        continue;
+                    }
+
                     foreach (var p in n.points)
                     {
                         sqrDist = (position - p.position).sqrMagnitude;
@@ -815,7 +817,7 @@ namespace SplineArtist
         public static float GetTimeAtPosition(this Spline spline, Vector3 position, float maxDist)
         {
             float closest = 0;
-            float closestDist = 999f;
+            float closestDist = float.MaxValue;
             float sqrDist = 0f;
             // Four samples per unit length; t = 1 itself is never sampled, and 0 is returned when
             // nothing is in range.
