@@ -459,7 +459,7 @@ namespace SplineArtist
                 {
                     Debug.LogWarning("GetPoint: useNodeDirections cannot be true when using cached data");
                 }
-                // Equalization is used only when both the spline and the caller allow it.
+                // The cache was built with the spline's own equalize setting, which it keeps.
                 m_Point = spline.GetPointCached(t, spline.equalize & equalized);
             }
             else

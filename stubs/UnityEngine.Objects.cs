@@ -170,11 +170,11 @@ namespace UnityEngine
     public class Transform : Component
     {
         readonly List<Transform> children = new List<Transform>();
+        Transform parent;
 
         public Vector3 position { get; set; }
         public Quaternion rotation { get; set; } = Quaternion.identity;
         public Vector3 localScale { get; set; } = Vector3.one;
-        public Transform parent { get; private set; }
         public int childCount => children.Count;
 
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }

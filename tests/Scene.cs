@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using SplineArtist;
 using UnityEngine;
 using Xunit;
@@ -23,4 +25,15 @@ static class Scene
 
     public static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-3f) =>
         Assert.True(Vector3.Distance(expected, actual) <= tolerance, $"expected {expected}, got {actual}");
+
+    /// <summary>What the action logged as errors and warnings.</summary>
+    public static string ErrorsOf(Action action)
+    {
+        var log = new StringWriter();
+        var standardError = Console.Error;
+        Console.SetError(log);
+        try { action(); }
+        finally { Console.SetError(standardError); }
+        return log.ToString();
+    }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using SplineArtist;
 using UnityEngine;
@@ -64,10 +63,7 @@ public class SpawnerTests
         Assert.All(positions, p => Assert.True(positions.Where(q => q != p).All(q => Vector3.Distance(p, q) >= 1.5f)));
 
         var crowded = Spawner(Square(100), 1, ObjectSpawner.DistributionType.Volume);
-        var standardError = Console.Error;
-        Console.SetError(TextWriter.Null);
-        try { crowded.UpdateExtension(); }
-        finally { Console.SetError(standardError); }
+        Assert.Contains("spacing was forced", ErrorsOf(() => crowded.UpdateExtension()));
         Assert.Equal(ObjectSpawner.MAX_OBJECTS, crowded.objectCount);
         Assert.Equal(2, crowded.spacing);
     }

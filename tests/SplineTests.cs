@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using SplineArtist;
 using UnityEngine;
@@ -9,16 +8,6 @@ using static Scene;
 public class SplineTests
 {
     static readonly Node.BezierType Smooth = Node.BezierType.Smooth;
-
-    static string ErrorsOf(Action action)
-    {
-        var log = new StringWriter();
-        var standardError = Console.Error;
-        Console.SetError(log);
-        try { action(); }
-        finally { Console.SetError(standardError); }
-        return log.ToString();
-    }
 
     [Fact]
     public void NewSplineIsMeasuredByItsFirstRebuild()
