@@ -101,8 +101,7 @@ namespace UnityEngine
 
         internal void Attach(Component component)
         {
-            if (!components.Contains(component))
-                components.Add(component);
+            components.Add(component);
             component.Send("Awake");
             if (component is Behaviour behaviour && behaviour.enabled)
                 component.Send("OnEnable");
