@@ -198,8 +198,8 @@ namespace SplineArtist
                 node.prevNode = (prevIdInLine >= 0) ? spline.nodes[prevIdInLine] : null;
                 node.nextNode = (nextIdInLine <= spline.lastNodeIdx) ? spline.nodes[nextIdInLine] : null;
 
-                node.prevNodeID = node.prevNode != null ? node.prevNode.index : -1;
-                node.nextNodeID = node.nextNode != null ? node.nextNode.index : -1;
+                node.prevNodeID = node.prevNode != null ? prevIdInLine : -1;
+                node.nextNodeID = node.nextNode != null ? nextIdInLine : -1;
 
                 // World position and rotation are treated as the source of truth here, and the
                 // local values are derived from them.

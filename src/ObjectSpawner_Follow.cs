@@ -89,12 +89,9 @@ namespace SplineArtist {
                         break;
                 }
 
-                // Reverse mirrors t, so 0.2 becomes 0.8; it applies after wrapping, so PingPong
-                // still bounces.
-                if (reverse)
-                    t = 1 - t;
-
-                position = t;
+                // Reverse mirrors t into position, so 0.2 becomes 0.8; it applies after wrapping,
+                // so PingPong still bounces.
+                position = reverse ? 1 - t : t;
             }
 
             point = SplineFunctions.GetPoint(spline, position, false, usePointCache, false);

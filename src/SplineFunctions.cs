@@ -313,12 +313,12 @@ namespace SplineArtist
                 {
                     // Transform nodes keep the handle lengths but align the handles with the
                     // node's forward axis, scaled by the node's Z scale.
-                    float tf = (node.position - forward).magnitude * node.scale.z;
+                    float tf = forward.magnitude * node.scale.z;
                     forward = -node.forward * tf;
                 }
                 if (node.nextNode != null)
                 {
-                    float tb = (node.position - back).magnitude * node.scale.z;
+                    float tb = back.magnitude * node.scale.z;
                     back = node.forward * tb;
                 }
             }

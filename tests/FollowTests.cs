@@ -49,11 +49,21 @@ public class FollowTests
         follow.reverse = reverse;
         Application.isPlaying = true;
         Time.realtimeSinceStartup = 12;
-        try { follow.UpdateExtension(); }
-        finally { Application.isPlaying = false; }
+        try
+        {
+            follow.UpdateExtension();
+            Assert.Equal(expected, follow.position, 3);
+            Near(spline.GetPoint(expected, false).position, follow.target.position, 0.01f);
 
-        Assert.Equal(expected, follow.position, 3);
-        Near(spline.GetPoint(expected, false).position, follow.target.position, 0.01f);
+            follow.wrapMode = SplineObjectFollow.WrapMode.Hold;
+            for (int frame = 1; frame <= 3; frame++)
+            {
+                Time.realtimeSinceStartup = 12 + frame;
+                follow.UpdateExtension();
+                Assert.Equal(expected, follow.position, 3);
+            }
+        }
+        finally { Application.isPlaying = false; }
     }
 
     [Fact]

@@ -58,6 +58,16 @@ public class SplineTests
         Near(expected, at.position);
         Assert.Equal(Enumerable.Range(0, spline.nodes.Count), spline.nodes.Select(n => n.index));
         Assert.Equal(spline.nodes.OrderBy(n => n.position.x), spline.nodes);
+
+        var middle = spline.GetPosition(0.5f, false);
+        spline.enabled = false;
+        spline.enabled = true;
+        for (int i = 0; i < spline.nodes.Count; i++)
+        {
+            Assert.Same(i > 0 ? spline.nodes[i - 1] : null, spline.nodes[i].prevNode);
+            Assert.Same(i < spline.lastNodeIdx ? spline.nodes[i + 1] : null, spline.nodes[i].nextNode);
+        }
+        Near(middle, spline.GetPosition(0.5f, false));
     }
 
     [Fact]
@@ -281,5 +291,22 @@ public class SplineTests
         transform.nodes[1].rotation = Quaternion.LookRotation(new Vector3(1, 0, 1));
         transform.Rebuild();
         Near(new Vector3(1, 0, 1).normalized, Out(transform), 0.05f);
+
+        Spline Turned(Vector3 at)
+        {
+            var turned = Spline(false, Node.BezierType.Transform, at, at + new Vector3(10, 0, 0));
+            foreach (var node in turned.nodes)
+            {
+                node.rotation = Quaternion.LookRotation(new Vector3(1, 0, 1));
+                node.forwardHandle = new Vector3(0, 0, 3);
+                node.backHandle = new Vector3(0, 0, -3);
+            }
+            turned.Rebuild();
+            return turned;
+        }
+        var moved = new Vector3(100, 0, 50);
+        Spline home = Turned(Vector3.zero), away = Turned(moved);
+        Assert.Equal(home.length, away.length, 2);
+        Near(home.GetPosition(0.3f, false) + moved, away.GetPosition(0.3f, false), 0.01f);
     }
 }
