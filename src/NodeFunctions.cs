@@ -376,9 +376,9 @@ namespace SplineArtist
         {
             Node prevNode = node.prevNode;
 
-            // With no previous node, the new node goes 2 units ahead of this node. Otherwise it
+            // With no previous node, the new node goes 2 units behind this node. Otherwise it
             // goes at the midpoint parameter of the previous segment.
-            Vector3 pos = node.position + node.forward * 2;
+            Vector3 pos = node.position - node.forward * 2;
             if (prevNode != null)
             {
                 pos = SplineFunctions.GetBeizerPos(prevNode, node, 0.5f);

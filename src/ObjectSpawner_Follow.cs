@@ -452,7 +452,7 @@ namespace SplineArtist {
                                 };
 
                                 //Calculate offset
-                                Vector3 randomDir = new Vector3(Random.Range(-1, 1), 0, Random.Range(-1, 1));
+                                Vector3 randomDir = new Vector3(Random.Range(-1f, 1f), 0, Random.Range(-1f, 1f));
 
                                 Vector3 off = Vector3.zero;
                                 off.x = randomOffset.x * (Random.value * 2 - 1) * randomDir.x;
@@ -709,7 +709,7 @@ namespace SplineArtist {
         }
 
         public static void SetForwardUp(ref SpawnPoint p, Vector3 forward, Vector3 up) {
-            p.rot = Quaternion.FromToRotation(up, forward).eulerAngles;
+            p.rot = Quaternion.LookRotation(forward, up).eulerAngles;
         }
 
         public static void SetForward(ref SpawnPoint p, Vector3 forward) {
@@ -769,10 +769,6 @@ namespace SplineArtist {
 
                     for (int i = 0; i < MAX_ATTEMPTS; i++) {
 
-                        // Reseeding with the attempt index makes every sample try the same thirty
-                        // angle and distance pairs, so output depends on the first point and
-                        // acceptance order.
-                        Random.InitState(i);
                         Vector2 candidate = RandomPointOnAnnulus(randomSample);
                         if (IsValid(candidate)) {
 

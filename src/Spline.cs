@@ -77,7 +77,7 @@ namespace SplineArtist
                 modifiedEvent = new RebuildEvent();
 
 
-            modifiedEvent.Invoke(null);
+            modifiedEvent.Invoke(gameObject);
         }
 
         private void Update()

@@ -71,7 +71,7 @@ public class ExtensionTests
         var spline = Line();
         int staticCalls = 0, listenerCalls = 0;
         Spline.SplineRebuilt handler = () => staticCalls++;
-        spline.modifiedEvent.AddListener(_ => listenerCalls++);
+        spline.modifiedEvent.AddListener(sender => { Assert.Same(spline.gameObject, sender); listenerCalls++; });
         Spline.OnSplineModifiedEvent += handler;
         try
         {

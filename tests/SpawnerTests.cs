@@ -47,6 +47,10 @@ public class SpawnerTests
         placed = Placed(spawner);
         Assert.Equal(4, placed.Length);
         Assert.All(placed, p => Near(Vector3.right, p.forward, 0.01f));
+
+        spawner.splineUp = true;
+        spawner.UpdateExtension();
+        Assert.All(Placed(spawner), p => Near(Vector3.right, p.forward, 0.01f));
     }
 
     [Fact]
@@ -61,6 +65,9 @@ public class SpawnerTests
         Assert.True(positions.Length > 20, $"{positions.Length} placed");
         Assert.All(positions, p => Assert.True(square.IsInside(p)));
         Assert.All(positions, p => Assert.True(positions.Where(q => q != p).All(q => Vector3.Distance(p, q) >= 1.5f)));
+        // Each sample tries fresh offsets, so no step between two points repeats.
+        var steps = positions.SelectMany(p => positions.Where(q => q != p).Select(q => (MathF.Round(q.x - p.x, 2), MathF.Round(q.z - p.z, 2))));
+        Assert.True(steps.GroupBy(d => d).Max(g => g.Count()) <= 2);
 
         var crowded = Spawner(Square(100), 1, ObjectSpawner.DistributionType.Volume);
         Assert.Contains("spacing was forced", ErrorsOf(() => crowded.UpdateExtension()));

@@ -43,8 +43,10 @@ public class SplineTests
     {
         var spline = Spline(false, Smooth, new Vector3(0, 0, 0), new Vector3(10, 0, 0));
         Node first = spline.nodes[0], last = spline.nodes[1];
+        first.rotation = Quaternion.LookRotation(Vector3.right);
 
         Near(new Vector3(5, 0, 0), spline.InsertNodeAfter(first).position);
+        Near(new Vector3(-2, 0, 0), spline.InsertNodeBefore(first).position);
         spline.InsertNodeBefore(last, new Vector3(7, 0, 0));
         spline.InsertNodeAfter(last, new Vector3(12, 0, 0));
         spline.InsertNodeAtEnd(new Vector3(15, 0, 0), Quaternion.identity);
@@ -53,8 +55,8 @@ public class SplineTests
         var expected = spline.GetPoint(0.9f, true, false, false).position;
         var at = spline.InsertNodeAt(0.9f);
 
-        Assert.Equal(new[] { -5f, 0, 5, 7, 10, 12, 15 }, spline.nodes.Where(n => n != before && n != at).Select(n => MathF.Round(n.position.x)));
-        Assert.InRange(before.position.x, -5f, 0f);
+        Assert.Equal(new[] { -5f, -2, 0, 5, 7, 10, 12, 15 }, spline.nodes.Where(n => n != before && n != at).Select(n => MathF.Round(n.position.x)));
+        Assert.InRange(before.position.x, -2f, 0f);
         Near(expected, at.position);
         Assert.Equal(Enumerable.Range(0, spline.nodes.Count), spline.nodes.Select(n => n.index));
         Assert.Equal(spline.nodes.OrderBy(n => n.position.x), spline.nodes);
