@@ -200,7 +200,7 @@ namespace SplineArtist {
         public const int MAX_OBJECTS = 750;
 
         public DistributionType distributionMethod;
-        public new VolumeDistributionType volumeDistribution = VolumeDistributionType.Uniform;
+        public VolumeDistributionType volumeDistribution = VolumeDistributionType.Uniform;
 
         [Range(0.1f, 100f)]
         public float spacing = 1f;
@@ -929,7 +929,7 @@ namespace SplineArtist {
 
         #region Fields
 
-        public new EdgeCollider2D edgeCollider;
+        public EdgeCollider2D edgeCollider;
 
         [Range(0.5f, 10f)]
         public float pointDistance = 1.5f;
@@ -1056,7 +1056,7 @@ namespace SplineArtist {
 
         #region Fields
 
-        public new LineRenderer lineRenderer;
+        public LineRenderer lineRenderer;
 
         [Range(0.5f, 10f)]
         public float pointDistance = 1.5f;
