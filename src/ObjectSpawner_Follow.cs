@@ -375,7 +375,7 @@ namespace SplineArtist {
 
                     SpawnPoint sp = new SpawnPoint {
                         isValid = true,
-                        pos = (candidate),
+                        pos = candidate,
                         scale = Vector3.one * baseScale,
                     };
 
@@ -503,7 +503,7 @@ namespace SplineArtist {
             int i = 0;
             foreach (var spawnpoint in spawnPoints) {
                 // Prefab choice is seeded by spawn index, separately from the placement seed.
-                InitializeSeed((int)(i));
+                InitializeSeed(i);
                 var prefab = GetRandomPrefab();
                 if (prefab == null) { i++;continue; }
                 var instance = SpawnObject(prefab, transform);
@@ -602,11 +602,7 @@ namespace SplineArtist {
             }
 
             public static bool IsInside(Cell cell, Vector3 wPos) {
-                bool inside = false;
-                if (cell.bounds.Contains(wPos)) {
-                    return true;
-                }
-                return inside;
+                return cell.bounds.Contains(wPos);
             }
         }
 
@@ -667,9 +663,7 @@ namespace SplineArtist {
         }
 
         public GameObject SpawnObject(GameObject source, Transform parent) {
-            var sceneName = source.scene.name;
-            GameObject prefabWithRI = Instantiate(source, parent);
-            return prefabWithRI;
+            return Instantiate(source, parent);
         }
 
         public static void SnapToCollider(ref SpawnPoint p, Vector2 slopeLimit, float heightOffset, bool align, int layerMask) {

@@ -135,10 +135,8 @@ namespace SplineArtist
 
             foreach (var n in spline.nodes)
             {
-                foreach (var p in n.points)
+                foreach (var c in n.points)
                 {
-                    Spline.Point c = p;
-
                     //The points should be represented from left to right, if not
                     //Swap 'first' and 'c' around
                     Vector3 A, B;
@@ -200,7 +198,6 @@ namespace SplineArtist
             }
 
             //10 samples per unit length, minimum 10, maximum 500
-            Vector3 current = Vector3.zero;
             Vector3 previous = start.position;
             float length = 0.0f;
 
@@ -211,8 +208,8 @@ namespace SplineArtist
             // then approximates the curve length.
             for (int i = 0; i <= samples; i++)
             {
-                var t = (float)i / (float)samples;
-                current = GetBeizerPos(start, end, t);
+                var t = (float)i / samples;
+                var current = GetBeizerPos(start, end, t);
                 length += (previous - current).magnitude;
                 previous = current;
             }
@@ -238,18 +235,14 @@ namespace SplineArtist
                 return start.position;
             }
 
-            Vector3 End;
-            Vector3 forward = end.forwardHandle;
-            Vector3 start_back = start.backHandle;
-
-            // The tangent outputs overwrite the handle values read above; only the second control
-            // point of the end node and the back tangent of the start node are used.
-            GetTangents(end, out forward, out End);
-            GetTangents(start, out Vector3 start_force, out start_back);
+            // Only the forward tangent of the end node and the back tangent of the start node are
+            // used.
+            GetTangents(end, out Vector3 endForward, out _);
+            GetTangents(start, out _, out Vector3 startBack);
 
             // The control points are tangent offsets added to the node positions, which turns them
             // into absolute positions for the cubic curve.
-            return CubicPoint(start.position, start_back + start.position, forward + end.position, end.position, t);
+            return CubicPoint(start.position, startBack + start.position, endForward + end.position, end.position, t);
         }
 
         private static Vector3 CubicPoint(Vector3 p0, Vector3 p1, Vector3 p2, Vector3 p3, float t)
@@ -405,8 +398,7 @@ namespace SplineArtist
                 }
             }
             // The relative time is clamped to 0–1, so points outside the segment snap to its ends.
-            float s = Mathf.Clamp01((t - start.t) / span);
-            return s;
+            return Mathf.Clamp01((t - start.t) / span);
         }
 
 
@@ -558,7 +550,7 @@ namespace SplineArtist
             Vector3 lastDir = Vector3.zero;
             for (int i = 0; i < number; i++)
             {
-                Spline.Point point = spline.GetPoint((float)i / ((float)m_points.Length - 1), spline.equalize, false, false);
+                Spline.Point point = spline.GetPoint((float)i / (m_points.Length - 1), spline.equalize, false, false);
 
                 if (curveAware)
                 {
@@ -733,7 +725,7 @@ namespace SplineArtist
                 var count = Mathf.CeilToInt(4f * spline.length);
                 for (int i = 0; i < count; i++)
                 {
-                    var t = (float)i / (float)count;
+                    var t = (float)i / count;
                     var point = spline.GetPoint(t);
 
                     sqrDist = (position - point.position).sqrMagnitude;
@@ -797,7 +789,7 @@ namespace SplineArtist
                 var count = Mathf.CeilToInt(4f * spline.length);
                 for (int i = 0; i < count; i++)
                 {
-                    var t = (float)i / (float)count;
+                    var t = (float)i / count;
                     var point = spline.GetPoint(t);
                     temp = Camera.current.WorldToScreenPoint(point.position);
                     dist = (screenPos - temp).magnitude;
