@@ -815,7 +815,7 @@ namespace SplineArtist {
                         for (int x = startX; x <= endX; x++) {
                             int pointIndex = grid[x, y] - 1;
                             if (pointIndex != -1) {
-                                if (OutsideRadius(sample, points[pointIndex])) {
+                                if (InsideRadius(sample, points[pointIndex])) {
                                     return false;
                                 }
                             }
@@ -831,7 +831,7 @@ namespace SplineArtist {
             /// <summary>
             /// True when closer than radius, meaning the candidate is rejected for being too close.
             /// </summary>
-            private static bool OutsideRadius(Vector2 center, Vector2 position) => (center - position).sqrMagnitude < radius * radius;
+            private static bool InsideRadius(Vector2 center, Vector2 position) => (center - position).sqrMagnitude < radius * radius;
 
             private static Vector2 RandomPointOnAnnulus(Vector2 center) {
                 float angle = 2 * Mathf.PI * Random.value;

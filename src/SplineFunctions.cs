@@ -306,13 +306,13 @@ namespace SplineArtist
                 {
                     // Transform nodes keep the handle lengths but align the handles with the
                     // node's forward axis, scaled by the node's Z scale.
-                    float tf = forward.magnitude * node.scale.z;
-                    forward = -node.forward * tf;
+                    float forwardLength = forward.magnitude * node.scale.z;
+                    forward = -node.forward * forwardLength;
                 }
                 if (node.nextNode != null)
                 {
-                    float tb = back.magnitude * node.scale.z;
-                    back = node.forward * tb;
+                    float backLength = back.magnitude * node.scale.z;
+                    back = node.forward * backLength;
                 }
             }
             if (node.type == Node.BezierType.Corner)
@@ -609,18 +609,18 @@ namespace SplineArtist
 
         private static Spline.Point InterpolatePoints(Spline.Point a, Spline.Point b, float t)
         {
-            Spline.Point m_Point = new Spline.Point();
+            Spline.Point point = new Spline.Point();
 
-            m_Point.position = Vector3.Lerp(a.position, b.position, t);
-            m_Point.scale = Vector3.Lerp(a.scale, b.scale, t);
+            point.position = Vector3.Lerp(a.position, b.position, t);
+            point.scale = Vector3.Lerp(a.scale, b.scale, t);
 
-            m_Point.forward = Vector3.Lerp(a.forward, b.forward, t);
-            m_Point.up = Vector3.Lerp(a.up, b.up, t);
-            m_Point.right = Vector3.Lerp(a.right, b.right, t);
+            point.forward = Vector3.Lerp(a.forward, b.forward, t);
+            point.up = Vector3.Lerp(a.up, b.up, t);
+            point.right = Vector3.Lerp(a.right, b.right, t);
 
-            m_Point.color = Color.Lerp(a.color, b.color, t);
-            m_Point.tangent = Vector3.Lerp(a.tangent, b.tangent, t);
-            return m_Point;
+            point.color = Color.Lerp(a.color, b.color, t);
+            point.tangent = Vector3.Lerp(a.tangent, b.tangent, t);
+            return point;
         }
 
         /// <summary>
@@ -658,9 +658,9 @@ namespace SplineArtist
 
             // Forward is a finite difference 0.01 ahead; near t = 1 this samples a little past the
             // end node.
-            Vector3 point_iter = GetBeizerPos(start, end, t + 0.01f);
+            Vector3 nextPosition = GetBeizerPos(start, end, t + 0.01f);
 
-            m_Point.forward = (point_iter - m_Point.position).normalized;
+            m_Point.forward = (nextPosition - m_Point.position).normalized;
             
             if (useNodeDirections)
             {
@@ -762,7 +762,7 @@ namespace SplineArtist
             // world-space overload.
             float closestDist = 999f;
             float dist = 0f;
-            Vector2 temp;
+            Vector2 screenPoint;
             if (cached)
             {
                 foreach (var n in spline.nodes)
@@ -774,8 +774,8 @@ namespace SplineArtist
 
                     foreach (var p in n.points)
                     {
-                        temp = Camera.current.WorldToScreenPoint(p.position);
-                        dist = (screenPos - temp).magnitude;
+                        screenPoint = Camera.current.WorldToScreenPoint(p.position);
+                        dist = (screenPos - screenPoint).magnitude;
                         if (dist <= closestDist && dist < maxDist)
                         {
                             closestDist = dist;
@@ -791,8 +791,8 @@ namespace SplineArtist
                 {
                     var t = (float)i / count;
                     var point = spline.GetPoint(t);
-                    temp = Camera.current.WorldToScreenPoint(point.position);
-                    dist = (screenPos - temp).magnitude;
+                    screenPoint = Camera.current.WorldToScreenPoint(point.position);
+                    dist = (screenPos - screenPoint).magnitude;
                     if (dist <= closestDist && dist < maxDist)
                     {
                         closestDist = dist;
