@@ -1,9 +1,5 @@
-#region FilePrologue
-
 using System;
 using UnityEngine;
-
-#endregion
 
 namespace SplineArtist {
 

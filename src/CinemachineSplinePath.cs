@@ -1,7 +1,3 @@
-#region FilePrologue
-
-#endregion
-
 namespace SplineArtist {
 
     public class CinemachineSplinePath : SplineExtension {

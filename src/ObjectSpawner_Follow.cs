@@ -1,10 +1,6 @@
-#region FilePrologue
-
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Playables;
-
-#endregion
 
 namespace SplineArtist {
 
