@@ -85,7 +85,6 @@ namespace SplineArtist
             }
 
             Vector3 prevPos = node.position;
-            Vector3 currPos = prevPos;
 
             node.timeIndices.Clear();
             node.timeIndices.Add(0);
@@ -96,7 +95,7 @@ namespace SplineArtist
 
             for (float t = 0; t < 1; t += step)
             {
-                currPos = SplineFunctions.GetBeizerPos(node, nextNode, t);
+                var currPos = SplineFunctions.GetBeizerPos(node, nextNode, t);
                 var distance = (currPos - prevPos).magnitude;
                 // A time index is recorded each time the curve has moved at least pointDistance
                 // since the last recorded one. The list always starts at 0 and ends at 1.

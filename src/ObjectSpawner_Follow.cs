@@ -363,7 +363,6 @@ namespace SplineArtist {
                 InitializeSeed(seed);
                 var candidates = PoissonDisc.GetSpawnpoints(spline, spacing);
 
-                int i = 0;
                 foreach (var candidate in candidates) {
                     // Seed comes from the truncated coordinate sum, so candidates with equal sums
                     // get the same scale and rotation.
@@ -404,8 +403,6 @@ namespace SplineArtist {
                         spacing += 1;
                         return;
                     }
-
-                    i++;
                 }
 
             }
