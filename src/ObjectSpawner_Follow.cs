@@ -221,7 +221,7 @@ namespace SplineArtist {
         public bool splineForward, splineUp, snapToCollider, alignToCollider;
 
         [Attributes.MinMaxSlider(0, 90f)]
-        public Vector2 slopeLimit = new Vector3(0, 45f);
+        public Vector2 slopeLimit = new Vector2(0, 45f);
 
         public LayerMask colliderLayerMask = ~0;
 
