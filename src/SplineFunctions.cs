@@ -452,7 +452,7 @@ namespace SplineArtist
                     Debug.LogWarning("GetPoint: useNodeDirections cannot be true when using cached data");
                 }
                 // The cache was built with the spline's own equalize setting, which it keeps.
-                m_Point = spline.GetPointCached(t, spline.equalize & equalized);
+                m_Point = spline.GetPointCached(t);
             }
             else
             {
@@ -516,7 +516,7 @@ namespace SplineArtist
         /// Gets a point from the cached list. The points are linear
         /// so non-equalized lists will have differences to the original spline.
         /// </summary>
-        private static Spline.Point GetPointCached(this Spline spline, float t, bool equalized = true)
+        private static Spline.Point GetPointCached(this Spline spline, float t)
         {
             NodeFunctions.GetPreviousAndNextNode(spline, t, out m_Prev, out m_Next);
 
